@@ -107,9 +107,7 @@ namespace PriraTor.Connectors.MicroFocus.ContentManager.Client.Actions
                         }
                     }
 
-                    // Success is returned whatever the importer's result was; that result only
-                    // decides whether search variables are saved.
-                    return ActionResult.Success;
+                    return result;
                 }
             }
             catch (Exception ex)
