@@ -1,4 +1,4 @@
-// The host's part: loads the connector as a capture host does and runs one job (see README.md).
+// The host's part: runs a job of the connector as a host does (see README.md).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,13 +36,14 @@ public class Program
         foreach (var arg in args.Skip(1))
         {
             var name = arg.Split('=')[0];
+            var target = connection.Contains(name) ? connection : settings;
             if (name.StartsWith("{"))
             {
                 context.Placeholders[name.Trim('{', '}')] = arg.Substring(name.Length + 1);
             }
-            else if (connection.Contains(name) || settings.Contains(name))
+            else if (target.Contains(name))
             {
-                (connection.Contains(name) ? connection : settings).Edit(name, arg.Substring(name.Length + 1));
+                target.Edit(name, arg.Substring(name.Length + 1));
             }
             else
             {
@@ -61,7 +62,7 @@ public class Program
                 foreach (var file in others)
                 {
                     results.Add(upload.UploadDocument(context, connection, settings, file, out var reference));
-                    Console.WriteLine("Reference: " + reference);
+                    Console.WriteLine(reference);
                 }
                 break;
             case IKfiBrowse browse:

@@ -1,4 +1,4 @@
-// Stand-in for the host SDK (not available here): the host's settings, context (logging to the console), actions.
+// Stand-in for the host SDK (not available here): the host's own settings, context and actions.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

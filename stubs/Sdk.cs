@@ -34,15 +34,11 @@ namespace PriraTor.Connectors.Sdk.Client
 
     public interface IConnector
     {
-        string Id { get; }
         string DisplayName { get; }
-        string Description { get; }
-        string DocumentationPath { get; }
         void RegisterActions(IContext context, IConnectorActions actions);
         bool SettingDefinitions(IContext context, ISettings connection_settings);
         ActionResult Heartbeat(IContext context);
         ActionResult Load(IContext context);
-        ActionResult Unload(IContext context);
     }
 
     public interface IContext
@@ -126,10 +122,7 @@ namespace PriraTor.Connectors.Sdk.Client.Actions
 
     public class ActionDescriptorAttribute : Attribute
     {
-        public ActionDescriptorAttribute(string id, string name)
-        {
-            Id = id;
-        }
+        public ActionDescriptorAttribute(string id, string name) => Id = id;
 
         public string Id { get; }
         public string Description { get; set; }

@@ -1,4 +1,4 @@
-// Stand-in for the Content Manager Service API client library and its server (not available here), kept in a folder: see README.md.
+// Stand-in for the Content Manager Service API client library and its server (not available here): see README.md.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,7 +13,7 @@ namespace HP.HPTRIM.Service.Client
     public class TrimClient : IDisposable
     {
         private readonly string _folder;
-        private readonly Dictionary<string, List<Record>> _store = new Dictionary<string, List<Record>> { ["Record"] = new List<Record>() };
+        private readonly Dictionary<string, List<Record>> _store = new Dictionary<string, List<Record>> { ["Record"] = new List<Record>(), ["Location"] = new List<Record>() };
         private string _impersonatedUser;
 
         public TrimClient(string baseUri)
@@ -41,8 +41,8 @@ namespace HP.HPTRIM.Service.Client
             {
                 throw new ArgumentException($"'{query}' is not a query of field:value terms");
             }
-            return (_store.TryGetValue(object_type, out var objects) ? objects : new List<Record>()).Where(item => terms.All(term => Regex.IsMatch(
-                    item.FirstOrDefault(field => string.Equals(field.Key, term[0], StringComparison.OrdinalIgnoreCase)).Value ?? "",
+            return _store[object_type].Where(item => terms.All(term => Regex.IsMatch(
+                    item.TryGetValue(term[0], out var value) ? value : "",
                     "^" + Regex.Escape(term[1]).Replace(@"\*", ".*") + "$", RegexOptions.IgnoreCase)))
                 .Skip(start).Take(count).ToList();
         }
@@ -58,14 +58,10 @@ namespace HP.HPTRIM.Service.Client
             return Find(uri);
         }
 
-        /// <summary>
-        /// Checks the file in as the record's next revision, which ends its checkout.
-        /// </summary>
         public void StoreDocument(string uri, string file_path) => Change(uri, record =>
         {
             var revision = (record.TryGetValue("RevisionNumber", out var number) ? int.Parse(number) : 0) + 1;
             record["Document"] = Copy(file_path, $"{uri}-{revision}");
-            record["Extension"] = Path.GetExtension(file_path).TrimStart('.');
             record["RevisionNumber"] = revision.ToString();
             record.Remove("CheckedOutTo");
         });

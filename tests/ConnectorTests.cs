@@ -17,29 +17,24 @@ public class ConnectorTests
         Console.SetOut(output);
         Environment.CurrentDirectory = _folder;
         File.WriteAllText("x", "X");
-        Assert.Equal(exit_code, Program.Main(args.Concat(new[] { "ServiceBaseUrl=" + new Uri(_folder).AbsoluteUri }).ToArray()));
-        return output.ToString().Replace("\r", "");
+        Assert.Equal(exit_code, Program.Main(args.Concat(new[] { "ServiceBaseUrl=file://" + _folder }).ToArray()));
+        return output.ToString();
     }
 
-    string Read(object name) => File.ReadAllText(_folder + name).Replace("\r", "");
+    string Read(object name) => File.ReadAllText(name + "");
 
     JToken Record(int index) => JObject.Parse(Read("store.json"))["Record"][index];
 
     static string Fields(string value) => "Fields=[{\"Name\":\"S\",\"Value\":\"" + value + "\"}]";
 
     [Fact]
-    public void RegistersTheProvidersUnderTheirInterfaces()
+    public void RegistersTheProvidersAndDefinesTheConnectionSettings()
     {
         var actions = new ConnectorActions();
         new Connector().RegisterActions(null, actions);
         Assert.Equal("IJobImportDocuments IRoutingImportDocuments IKfiBrowse IKfiBrowse IUploadDocument IUploadDocument IUploadDocument IUploadDocument",
             string.Join(" ", actions.Registrations.Select(item => item.Action.Name)));
-    }
-
-    [Fact]
-    public void HeartbeatListsTheConnectionSettings()
-    {
-        Assert.EndsWith("Success\nServiceBaseUrl=" + new Uri(_folder).AbsoluteUri + "\nAuthenticationType=Basic\nUsername=\nPassword=\nImpersonateUser=\n", Run(0, "heartbeat"));
+        Assert.EndsWith("Success\nServiceBaseUrl=file://" + _folder + "\nAuthenticationType=Basic\nUsername=\nPassword=\nImpersonateUser=\n", Run(0, "heartbeat"));
     }
 
     [Theory]
@@ -57,15 +52,14 @@ public class ConnectorTests
     [Fact]
     public void ImportsEveryPageBeforeUpdatingAndChecksOut()
     {
-        File.WriteAllText(_folder + "a.pdf", "A");
-        Run(0, "NewRecord", DOCUMENT, Fields("New"), _folder + "a.pdf", "x", "x");
-        var output = Run(0, "BulkImportDocuments", "Query=S:%V%", "{P}=new", "PageSize=2", "ReturnRecordFields=S", "Checkout=true", "CheckoutComments=c", Fields("Done").Replace("Fields", "UpdateRecordFields"),
+        Run(0, "NewRecord", DOCUMENT, Fields("New"), "x", "x", "x");
+        var output = Run(0, "BulkImportDocuments", "Query=S:%V%", "{P}=new", "PageSize=2", "ReturnRecordFields=S", "Checkout=true", "CheckoutComments=c", "Update" + Fields("Done").Replace("F", "RecordF"),
             "SearchVariables=[{\"Name\":\"V\",\"Value\":\"{P}\",\"SaveOnCompletion\":true},{\"Name\":\"W\",\"Value\":\"{P}\"}]", _folder);
 
-        Assert.Equal("A", Read("1.pdf"));
-        Assert.Contains("<Title>a</Title>\n  <S>New</S>", Read("1.xml"));
+        Assert.Equal("X", Read("3"));
+        Assert.Contains("<Title>x</Title>\n  <S>New</S>", Read("3.xml"));
         Assert.Equal("Done c", Record(2)["S"] + " " + Record(2)["CheckedOutComments"]);
-        Assert.Contains("\"Value\":\"new\",\"SaveOnCompletion\":true},{\"Name\":\"W\",\"Value\":\"{P}\"", output);
+        Assert.Contains("\"new\",\"SaveOnCompletion\":true},{\"Name\":\"W\",\"Value\":\"{P}\"", output);
     }
 
     [Fact]
@@ -81,8 +75,9 @@ public class ConnectorTests
     [Fact]
     public void ImportWithoutAQueryIsAUserErrorAndCheckoutEnablesItsComments()
     {
-        Assert.Contains("User error: A valid query is required", Run(1, "BulkImportDocuments", "Checkout=true", "Checkout=false", _folder));
-        Assert.Contains("\nCheckoutComments= (disabled)\n", Run(1, "BulkImportDocuments", _folder));
+        var output = Run(1, "BulkImportDocuments", "Checkout=true", "Checkout=false", _folder);
+        Assert.Contains("User error: A valid query is required", output);
+        Assert.Contains("\nCheckoutComments= (disabled)\n", output);
         Assert.Contains("\nCheckoutComments=\n", Run(1, "BulkImportDocuments", "Checkout=true", _folder));
     }
 
@@ -90,7 +85,7 @@ public class ConnectorTests
     public void NewRecordStoresTheFileWithItsTitleAndFields()
     {
         File.WriteAllText(_folder + "a.pdf", "A");
-        Assert.Contains("Reference: " + DateTime.Now.ToString("yy") + "/1\n", Run(0, "NewRecord", DOCUMENT, "Title={T}", "{T}=Invoice", Fields("New"), _folder + "a.pdf"));
+        Assert.Contains("\n" + DateTime.Now.ToString("yy") + "/1\n", Run(0, "NewRecord", DOCUMENT, "Title={T}", "{T}=Invoice", Fields("New"), _folder + "a.pdf"));
         Assert.Equal("Invoice New A", Record(0)["Title"] + " " + Record(0)["S"] + " " + Read(Record(0)["Document"]));
     }
 
@@ -100,7 +95,7 @@ public class ConnectorTests
         Run(0, "NewRecord", DOCUMENT, "x");
         Run(0, "BulkImportDocuments", "Query=Uri:1", "Checkout=true", _folder);
         Run(0, "NewRecordVersion", "Record=" + Record(0)["Number"], "store.json");
-        Assert.Equal("2 json ", Record(0)["RevisionNumber"] + " " + Record(0)["Extension"] + " " + Record(0)["CheckedOutTo"]);
+        Assert.Equal("2 1-2.json ", Record(0)["RevisionNumber"] + " " + Record(0)["Document"] + " " + Record(0)["CheckedOutTo"]);
     }
 
     [Fact]
@@ -137,9 +132,8 @@ public class ConnectorTests
     [Fact]
     public void LookupRecordsListsThoseOfTheQueryWhoseTitleHoldsTheText()
     {
-        Run(0, "NewRecord", DOCUMENT, "Title=Invoice", "x", "x", "x");
-        Run(0, "UpdateRecordMetadata", "Record=1", "Fields=[{\"Name\":\"RecordType\",\"Value\":\"Memo\"}]", "x");
-        Run(0, "UpdateRecordMetadata", "Record=2", "Fields=[{\"Name\":\"Title\",\"Value\":\"Letter\"}]", "x");
-        Assert.Contains("/3\tInvoice\nSuccess\n", Run(0, "LookupRecords", "Query=RecordType:Document", "MaxResults=1", "inv"));
+        Run(0, "NewRecord", "RecordType=Memo", "store.json");
+        Run(0, "NewRecord", DOCUMENT, "x", "store.json", "store.json");
+        Assert.Contains("/3\tstore\nSuccess\n", Run(0, "LookupRecords", "Query=RecordType:Document", "MaxResults=1", "TOR"));
     }
 }

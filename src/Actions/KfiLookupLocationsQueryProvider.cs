@@ -13,18 +13,15 @@ namespace PriraTor.Connectors.MicroFocus.ContentManager.Client.Actions
         const string MAX_RESULTS = "MaxResults";
 
         private readonly Connector _connector;
-        public KfiLookupLocationsQueryProvider(Connector connector)
-        {
-            _connector = connector;
-        }
+        public KfiLookupLocationsQueryProvider(Connector connector) => _connector = connector;
 
         public ActionResult Browse(IContext context, ISettings connection_settings, ISettings browse_settings, string search_text, out IList<KeyValuePair<string, string>> items) =>
-            TrimClientHelper.Run(_connector, context, connection_settings, out items,
-                client => client.Lookup("Location", context.ReplacePlaceholders(browse_settings[QUERY].Value.NonNull()), "Uri", "Name", search_text, browse_settings[MAX_RESULTS].ValueAsInt32(50)));
+            TrimClientHelper.Run(_connector, context, connection_settings, browse_settings, out items,
+                (client, setting) => client.Lookup("Location", setting(QUERY), "Uri", "Name", search_text, browse_settings[MAX_RESULTS].ValueAsInt32(50)));
 
         public bool SettingDefinitions(IContext context, ISettings browse_settings)
         {
-            browse_settings.AddTextSetting(QUERY, QUERY, "The query that locations match (i.e. Type:Person)");
+            browse_settings.AddTextSetting(QUERY, QUERY, "i.e. Type:Person");
             browse_settings.AddTextSetting(MAX_RESULTS, "Max Results", "The most items to list", ConnectorTextBoxValidations.Integer, "50");
             return true;
         }

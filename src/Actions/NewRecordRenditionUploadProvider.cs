@@ -1,7 +1,6 @@
 using PriraTor.Connectors.MicroFocus.ContentManager.Client.Library;
 using PriraTor.Connectors.Sdk.Client;
 using PriraTor.Connectors.Sdk.Client.Actions;
-using PriraTor.Connectors.Sdk.Extensions;
 
 namespace PriraTor.Connectors.MicroFocus.ContentManager.Client.Actions
 {
@@ -14,14 +13,11 @@ namespace PriraTor.Connectors.MicroFocus.ContentManager.Client.Actions
         readonly string[] RENDITION_TYPES = new string[] { "OCR", "Longevity", "Redacted", "Other" };
 
         private readonly Connector _connector;
-        public NewRecordRenditionUploadProvider(Connector connector)
-        {
-            _connector = connector;
-        }
+        public NewRecordRenditionUploadProvider(Connector connector) => _connector = connector;
 
         public ActionResult UploadDocument(IContext context, ISettings connection_settings, ISettings upload_settings, string file_path, out string document_reference) =>
-            TrimClientHelper.Run(_connector, context, connection_settings, out document_reference,
-                client => client.StoreRendition(context.ReplacePlaceholders(upload_settings[RECORD].Value.NonNull()), file_path, context.ReplacePlaceholders(upload_settings[RENDITION_TYPE].Value.NonNull())));
+            TrimClientHelper.Run(_connector, context, connection_settings, upload_settings, out document_reference,
+                (client, setting) => client.StoreRendition(setting(RECORD), file_path, setting(RENDITION_TYPE)));
 
         public bool SettingDefinitions(IContext context, ISettings upload_settings)
         {

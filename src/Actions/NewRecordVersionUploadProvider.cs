@@ -1,7 +1,6 @@
 using PriraTor.Connectors.MicroFocus.ContentManager.Client.Library;
 using PriraTor.Connectors.Sdk.Client;
 using PriraTor.Connectors.Sdk.Client.Actions;
-using PriraTor.Connectors.Sdk.Extensions;
 
 namespace PriraTor.Connectors.MicroFocus.ContentManager.Client.Actions
 {
@@ -11,14 +10,11 @@ namespace PriraTor.Connectors.MicroFocus.ContentManager.Client.Actions
         const string RECORD = "Record";
 
         private readonly Connector _connector;
-        public NewRecordVersionUploadProvider(Connector connector)
-        {
-            _connector = connector;
-        }
+        public NewRecordVersionUploadProvider(Connector connector) => _connector = connector;
 
         public ActionResult UploadDocument(IContext context, ISettings connection_settings, ISettings upload_settings, string file_path, out string document_reference) =>
-            TrimClientHelper.Run(_connector, context, connection_settings, out document_reference,
-                client => client.StoreDocument(context.ReplacePlaceholders(upload_settings[RECORD].Value.NonNull()), file_path));
+            TrimClientHelper.Run(_connector, context, connection_settings, upload_settings, out document_reference,
+                (client, setting) => client.StoreDocument(setting(RECORD), file_path));
 
         public bool SettingDefinitions(IContext context, ISettings upload_settings)
         {

@@ -14,19 +14,16 @@ namespace PriraTor.Connectors.MicroFocus.ContentManager.Client.Actions
         const string FIELDS = "Fields";
 
         private readonly Connector _connector;
-        public UpdateRecordMetadataUploadProvider(Connector connector)
-        {
-            _connector = connector;
-        }
+        public UpdateRecordMetadataUploadProvider(Connector connector) => _connector = connector;
 
         public ActionResult UploadDocument(IContext context, ISettings connection_settings, ISettings upload_settings, string file_path, out string document_reference) =>
-            TrimClientHelper.Run(_connector, context, connection_settings, out document_reference,
-                client => client.UpdateFields(context.ReplacePlaceholders(upload_settings[RECORD].Value.NonNull()), JsonSerializer.Deserialize<UpdateField[]>(context.ReplacePlaceholders(upload_settings[FIELDS].Value.NonNull())).NonNull()));
+            TrimClientHelper.Run(_connector, context, connection_settings, upload_settings, out document_reference,
+                (client, setting) => client.UpdateFields(setting(RECORD), JsonSerializer.Deserialize<UpdateField[]>(setting(FIELDS)).NonNull()));
 
         public bool SettingDefinitions(IContext context, ISettings upload_settings)
         {
             upload_settings.AddTextSetting(RECORD, RECORD, "The record's number or Uri");
-            upload_settings.AddTextSetting(FIELDS, FIELDS, "The fields to set: a JSON list of Name and Value");
+            upload_settings.AddTextSetting(FIELDS, FIELDS, "A JSON list of Name and Value");
             return true;
         }
     }

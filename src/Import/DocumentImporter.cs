@@ -16,19 +16,14 @@ namespace PriraTor.Connectors.MicroFocus.ContentManager.Import
             search_variables.Aggregate(query, (text, variable) => text.Replace("%" + variable.Name + "%", variable.Value));
 
         /// <summary>
-        /// Reads every page before any record changes, so that updated records do not shift the pages.
+        /// Reads all pages before any record changes, so that updated records do not shift them.
         /// </summary>
         public static Task<ActionResult> ImportDocumentsAsync(IContext context, TrimClientHelper client, string target_folder, string query, int page, int page_size,
             List<SearchVariable> search_variables, RecordImportOptions options) => Task.Run(() =>
         {
-            var records = new List<Dictionary<string, string>>();
-            List<Dictionary<string, string>> found;
-            do
-            {
-                found = client.Search("Record", ReplaceSearchVariables(query, search_variables), (page++ - 1) * page_size, page_size);
-                records.AddRange(found);
-            }
-            while (found.Count > 0);
+            var records = Enumerable.Range(page, int.MaxValue - page)
+                .Select(number => client.Search("Record", ReplaceSearchVariables(query, search_variables), (number - 1) * page_size, page_size))
+                .TakeWhile(found => found.Count > 0).SelectMany(found => found).ToList();
 
             var result = ActionResult.Success;
             foreach (var record in records)
@@ -36,8 +31,8 @@ namespace PriraTor.Connectors.MicroFocus.ContentManager.Import
                 var uri = record["Uri"];
                 try
                 {
-                    client.DownloadDocument(uri, Path.Combine(target_folder, uri + "." + record["Extension"]));
-                    var fields = new[] { "Uri", "Number", "Title" }.Concat((options.ReturnFields ?? new List<string>()).Select(field => field.Trim()));
+                    client.DownloadDocument(uri, Path.Combine(target_folder, uri + Path.GetExtension(record["Document"])));
+                    var fields = new[] { "Uri", "Number", "Title" }.Concat(options.ReturnFields ?? new List<string>());
                     new XElement("Record", fields.Select(field => new XElement(field, record.TryGetValue(field, out var value) ? value : "")))
                         .Save(Path.Combine(target_folder, uri + ".xml"));
                     client.UpdateFields(uri, options.UpdateFieldsOnSuccess);

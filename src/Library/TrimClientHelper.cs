@@ -20,17 +20,15 @@ namespace PriraTor.Connectors.MicroFocus.ContentManager.Client.Library
             _client = client;
         }
 
-        /// <summary>
-        /// Runs an action's call on a client of its own: a failure is logged, told to the user and Error.
-        /// </summary>
-        public static ActionResult Run<T>(Connector connector, IContext context, ISettings connection_settings, out T value, Func<TrimClientHelper, T> call)
+        public static ActionResult Run<T>(Connector connector, IContext context, ISettings connection_settings, ISettings action_settings, out T value,
+            Func<TrimClientHelper, Func<string, string>, T> call)
         {
             value = default(T);
             try
             {
                 using (var client = connector.CreateServiceClient(context, connection_settings))
                 {
-                    value = call(client);
+                    value = call(client, id => context.ReplacePlaceholders(action_settings[id].Value.NonNull()));
                     return ActionResult.Success;
                 }
             }
@@ -49,8 +47,7 @@ namespace PriraTor.Connectors.MicroFocus.ContentManager.Client.Library
         }
 
         public List<KeyValuePair<string, string>> Lookup(string object_type, string query, string key_field, string text_field, string search_text, int max_results) =>
-            Search(object_type, query, 0, int.MaxValue).Where(item => item[text_field].IndexOf(search_text.NonNull(), StringComparison.OrdinalIgnoreCase) >= 0)
-                .Take(max_results).Select(item => new KeyValuePair<string, string>(item[key_field], item[text_field])).ToList();
+            Search(object_type, $"{query} {text_field}:*{search_text?.Replace(' ', '*')}*", 0, max_results).Select(item => new KeyValuePair<string, string>(item[key_field], item[text_field])).ToList();
 
         public string CreateRecord(string record_type, string title, IEnumerable<UpdateField> fields, string file_path)
         {

@@ -4,14 +4,8 @@ namespace PriraTor.Connectors.MicroFocus.ContentManager.UI.Wpf.Views
 {
     partial class BulkImportEditorView : Window
     {
-        public BulkImportEditorView()
-        {
-            InitializeComponent();
-        }
+        public BulkImportEditorView() => InitializeComponent();
 
-        private void OnOk(object sender, RoutedEventArgs e)
-        {
-            DialogResult = true;
-        }
+        private void OnOk(object sender, RoutedEventArgs e) => DialogResult = true;
     }
 }
