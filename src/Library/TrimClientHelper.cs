@@ -54,6 +54,7 @@ namespace PriraTor.Connectors.MicroFocus.ContentManager.Client.Library
             var values = fields.ToDictionary(field => field.Name, field => field.Value);
             values["RecordType"] = record_type;
             values["Title"] = title;
+            _context.LogDebugMessage(LogLevel.Debug, $"Creating a {record_type} record");
             return StoreDocument(_client.SaveRecord(null, values)["Uri"], file_path);
         }
 
@@ -73,7 +74,7 @@ namespace PriraTor.Connectors.MicroFocus.ContentManager.Client.Library
 
         private string Call(string number_or_uri, string action, Action<string> call)
         {
-            var record = Search("Record", "", 0, int.MaxValue).Find(item => item["Number"] == number_or_uri || item["Uri"] == number_or_uri)
+            var record = _client.Search("Record", "", 0, int.MaxValue).Find(item => item["Number"] == number_or_uri || item["Uri"] == number_or_uri)
                 ?? throw new KeyNotFoundException($"Record '{number_or_uri}' was not found");
             _context.LogDebugMessage(LogLevel.Debug, $"Record {record["Number"]}: {action}");
             call(record["Uri"]);
