@@ -120,7 +120,7 @@ namespace PriraTor.Connectors.MicroFocus.ContentManager.Client
                         // Windows mode clears the Basic header flag so that only the network
                         // credentials are offered.
                         trim_client.AlwaysSendBasicAuthHeader = false;
-                        trim_client.Credentials = new NetworkCredential(username, password); ;
+                        trim_client.Credentials = new NetworkCredential(username, password);
                     }
                     break;
             }
